@@ -4,6 +4,7 @@ using UnityEngine.Events;
 using Crosstales.DJ.Util;
 using Crosstales.DJ.Model;
 using Crosstales.DJ.Model.Enum;
+using Crosstales.DJ.Model.Event;
 using Crosstales.Common.Util;
 using System.IO;
 
@@ -294,7 +295,7 @@ namespace Crosstales.DJ
             OnAudioEnd?.Invoke(record);
         }
 
-        protected virtual void onLoopPositionReached(Record record, LoopPoint lp)
+        protected virtual void onLoopPositionReached(Record record, LoopPoint lp = null)
         {
             if (Config.DEBUG)
                 Debug.Log("onLoopPositionReached: " + record + " - " + lp, this);

@@ -4,6 +4,7 @@ using UnityEngine.Serialization;
 using Crosstales.DJ.Util;
 using Crosstales.DJ.Model;
 using Crosstales.DJ.Model.Enum;
+using Crosstales.DJ.Model.Event;
 using Crosstales.DJ.Set;
 
 namespace Crosstales.DJ

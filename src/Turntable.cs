@@ -11,11 +11,13 @@ using UnityEngine.Networking;
 using UnityEngine.Serialization;
 using Crosstales.Common.Util;
 using Crosstales.NVorbis;
-using Crosstales.NLayer;
-using Crosstales.NAudio.Wave;
+using NVorbis;
+using NLayer;
+using NAudio.Wave;
 using Crosstales.DJ.Util;
 using Crosstales.DJ.Model;
 using Crosstales.DJ.Model.Enum;
+using Crosstales.DJ.Model.Event;
 
 namespace Crosstales.DJ
 {

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using UnityEngine;
 using UnityEngine.Networking;
-using Crosstales.TagLib;
+using TagLib;
 using Crosstales.DJ.Model.Enum;
 using Crosstales.Common.Util;
 using Object = UnityEngine.Object;
@@ -989,7 +989,7 @@ namespace Crosstales.DJ.Model
             {
                // The ID3v2 read is tried first. Any exception falls back to a second open for
                // ID3v1.
-               using (Crosstales.TagLib.Mpeg.AudioFile aFile = new Crosstales.TagLib.Mpeg.AudioFile(FilePath))
+               using (TagLib.Mpeg.AudioFile aFile = new TagLib.Mpeg.AudioFile(FilePath))
                {
                   tag = aFile.GetTag(TagTypes.Id3v2);
                   Duration = (float)aFile.Properties.Duration.TotalSeconds;
@@ -1002,7 +1002,7 @@ namespace Crosstales.DJ.Model
                //ID3v2 not found try ID3v1
                try
                {
-                  using (Crosstales.TagLib.Mpeg.AudioFile aFile = new Crosstales.TagLib.Mpeg.AudioFile(FilePath))
+                  using (TagLib.Mpeg.AudioFile aFile = new TagLib.Mpeg.AudioFile(FilePath))
                   {
                      tag = aFile?.GetTag(TagTypes.Id3v1);
                      Duration = (float)aFile.Properties.Duration.TotalSeconds;
@@ -1020,7 +1020,7 @@ namespace Crosstales.DJ.Model
          {
             try
             {
-               using (Crosstales.TagLib.Ogg.File oFile = new Crosstales.TagLib.Ogg.File(FilePath))
+               using (TagLib.Ogg.File oFile = new TagLib.Ogg.File(FilePath))
                {
                   tag = oFile.GetTag(TagTypes.Xiph);
                   Duration = (float)oFile.Properties.Duration.TotalSeconds;
@@ -1037,7 +1037,7 @@ namespace Crosstales.DJ.Model
          {
             try
             {
-               using (Crosstales.TagLib.Aiff.File oFile = new Crosstales.TagLib.Aiff.File(FilePath))
+               using (TagLib.Aiff.File oFile = new TagLib.Aiff.File(FilePath))
                {
                   tag = oFile.GetTag(TagTypes.AllTags);
                   Duration = (float)oFile.Properties.Duration.TotalSeconds;

@@ -234,7 +234,7 @@ namespace Crosstales.DJ.Model
 
          // Ratings match within 0.0001 to absorb float rounding. All other listed fields must
          // match exactly. A field added here must also be added to GetHashCode.
-         return Name == o.Name && Title == o.Title && Artist == o.Artist && Album == o.Album && Genres == o.Genres && Math.Abs(ratingMin - o.ratingMin) < 0.0001f &&
+         return FilePath == o.FilePath && Name == o.Name && Title == o.Title && Artist == o.Artist && Album == o.Album && Genres == o.Genres && Math.Abs(ratingMin - o.ratingMin) < 0.0001f &&
                 Math.Abs(ratingMax - o.ratingMax) < 0.0001f && yearMin == o.yearMin && yearMax == o.yearMax && Limit == o.Limit && bitrateMin == o.bitrateMin &&
                 bitrateMax == o.bitrateMax && Format == o.Format;
       }
@@ -245,6 +245,8 @@ namespace Crosstales.DJ.Model
          // silently on overflow in the default unchecked context.
          int result = 0;
 
+         if (FilePath != null)
+            result += FilePath.GetHashCode();
          if (Name != null)
             result += Name.GetHashCode();
          if (Title != null)

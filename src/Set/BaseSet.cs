@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using Crosstales.DJ.Util;
 using Crosstales.DJ.Model;
+using Crosstales.DJ.Model.Event;
 using Crosstales.Common.Util;
 
 namespace Crosstales.DJ.Set
@@ -298,7 +299,7 @@ namespace Crosstales.DJ.Set
 
                 // Built from the filtered list and held in a new list, so sorting never reorders
                 // the shared filtered cache.
-                recordsByFilePathDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.FilePath));
+                recordsByFilePathDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.FilePath));
 
                recordsByFilePathFilterDesc = new RecordFilter(localFilter);
 
@@ -318,7 +319,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByFilePath without filter DESC: NOT cached!", this);
 
-            recordsByFilePathDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.FilePath));
+            recordsByFilePathDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.FilePath));
 
             // Marks this cache as unfiltered, so a later filtered call cannot match it.
             recordsByFilePathFilterDesc = null;
@@ -386,7 +387,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByName with filter DESC: NOT cached!", this);
 
-               recordsByNameDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Name));
+               recordsByNameDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Name));
 
                recordsByNameFilterDesc = new RecordFilter(localFilter);
 
@@ -404,7 +405,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByName without filter DESC: NOT cached!", this);
 
-            recordsByNameDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Name));
+            recordsByNameDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Name));
 
             recordsByNameFilterDesc = null;
 
@@ -471,7 +472,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByTitle with filter DESC: NOT cached!", this);
 
-               recordsByTitleDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Title));
+               recordsByTitleDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Title));
 
                recordsByTitleFilterDesc = new RecordFilter(localFilter);
 
@@ -489,7 +490,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByTitle without filter DESC: NOT cached!", this);
 
-            recordsByTitleDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Title));
+            recordsByTitleDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Title));
 
             recordsByTitleFilterDesc = null;
 
@@ -557,7 +558,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByArtist with filter DESC: NOT cached!", this);
 
-               recordsByArtistDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Artist).ThenBy(entry => entry.Name));
+               recordsByArtistDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Artist).ThenBy(entry => entry.Name));
 
                recordsByArtistFilterDesc = new RecordFilter(localFilter);
 
@@ -575,7 +576,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByArtist without filter DESC: NOT cached!", this);
 
-            recordsByArtistDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Artist).ThenBy(entry => entry.Name));
+            recordsByArtistDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Artist).ThenBy(entry => entry.Name));
 
             recordsByArtistFilterDesc = null;
 
@@ -642,7 +643,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByAlbum with filter DESC: NOT cached!", this);
 
-               recordsByAlbumDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Album).ThenBy(entry => entry.Name));
+               recordsByAlbumDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Album).ThenBy(entry => entry.Name));
 
                recordsByAlbumFilterDesc = new RecordFilter(localFilter);
 
@@ -660,7 +661,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByAlbum without filter DESC: NOT cached!", this);
 
-            recordsByAlbumDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Album).ThenBy(entry => entry.Name));
+            recordsByAlbumDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Album).ThenBy(entry => entry.Name));
 
             recordsByAlbumFilterDesc = null;
 
@@ -727,7 +728,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByGenre with filter DESC: NOT cached!", this);
 
-               recordsByGenreDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Genre).ThenBy(entry => entry.Name));
+               recordsByGenreDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Genre).ThenBy(entry => entry.Name));
 
                recordsByGenreFilterDesc = new RecordFilter(localFilter);
 
@@ -745,7 +746,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByGenre without filter DESC: NOT cached!", this);
 
-            recordsByGenreDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Genre).ThenBy(entry => entry.Name));
+            recordsByGenreDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Genre).ThenBy(entry => entry.Name));
 
             recordsByGenreFilterDesc = null;
 
@@ -812,7 +813,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByRating with filter DESC: NOT cached!", this);
 
-               recordsByRatingDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Rating).ThenBy(entry => entry.Name));
+               recordsByRatingDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Rating).ThenBy(entry => entry.Name));
 
                recordsByRatingFilterDesc = new RecordFilter(localFilter);
 
@@ -830,7 +831,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByRating without filter DESC: NOT cached!", this);
 
-            recordsByRatingDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Rating).ThenBy(entry => entry.Name));
+            recordsByRatingDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Rating).ThenBy(entry => entry.Name));
 
             recordsByRatingFilterDesc = null;
 
@@ -897,7 +898,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByYear with filter DESC: NOT cached!", this);
 
-               recordsByYearDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Year).ThenBy(entry => entry.Name));
+               recordsByYearDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Year).ThenBy(entry => entry.Name));
 
                recordsByYearFilterDesc = new RecordFilter(localFilter);
 
@@ -915,7 +916,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByYear without filter DESC: NOT cached!", this);
 
-            recordsByYearDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Year).ThenBy(entry => entry.Name));
+            recordsByYearDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Year).ThenBy(entry => entry.Name));
 
             recordsByYearFilterDesc = null;
 
@@ -982,7 +983,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByDuration with filter DESC: NOT cached!", this);
 
-               recordsByDurationDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Duration).ThenBy(entry => entry.Name));
+               recordsByDurationDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Duration).ThenBy(entry => entry.Name));
 
                recordsByDurationFilterDesc = new RecordFilter(localFilter);
 
@@ -1000,7 +1001,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByDuration without filter DESC: NOT cached!", this);
 
-            recordsByDurationDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Duration).ThenBy(entry => entry.Name));
+            recordsByDurationDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Duration).ThenBy(entry => entry.Name));
 
             recordsByDurationFilterDesc = null;
 
@@ -1068,7 +1069,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByFileSize with filter DESC: NOT cached!", this);
 
-               recordsByFileSizeDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.FileSize).ThenBy(entry => entry.Name));
+               recordsByFileSizeDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.FileSize).ThenBy(entry => entry.Name));
 
                recordsByFileSizeFilterDesc = new RecordFilter(localFilter);
 
@@ -1086,7 +1087,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByFileSize without filter DESC: NOT cached!", this);
 
-            recordsByFileSizeDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.FileSize).ThenBy(entry => entry.Name));
+            recordsByFileSizeDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.FileSize).ThenBy(entry => entry.Name));
 
             recordsByFileSizeFilterDesc = null;
 
@@ -1153,7 +1154,7 @@ namespace Crosstales.DJ.Set
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByFormat with filter DESC: NOT cached!", this);
 
-               recordsByFormatDesc = new List<Record>(filterRecords(false, localFilter).OrderBy(entry => entry.Format).ThenBy(entry => entry.Name));
+               recordsByFormatDesc = new List<Record>(filterRecords(false, localFilter).OrderByDescending(entry => entry.Format).ThenBy(entry => entry.Name));
 
                recordsByFormatFilterDesc = new RecordFilter(localFilter);
 
@@ -1171,7 +1172,7 @@ namespace Crosstales.DJ.Set
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByFormat without filter DESC: NOT cached!", this);
 
-            recordsByFormatDesc = new List<Record>(filterRecords(false).OrderBy(entry => entry.Format).ThenBy(entry => entry.Name));
+            recordsByFormatDesc = new List<Record>(filterRecords(false).OrderByDescending(entry => entry.Format).ThenBy(entry => entry.Name));
 
             recordsByFormatFilterDesc = null;
 

@@ -3,6 +3,7 @@ using UnityEngine.Serialization;
 using Crosstales.Common.Util;
 using Crosstales.DJ.Model;
 using Crosstales.DJ.Model.Enum;
+using Crosstales.DJ.Model.Event;
 using Crosstales.DJ.Util;
 
 namespace Crosstales.DJ.Tool

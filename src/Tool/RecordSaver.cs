@@ -3,7 +3,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Crosstales.Common.Util;
-using Crosstales.Common.Audio.Util;
 using Crosstales.DJ.Util;
 using Crosstales.DJ.Model;
 using Crosstales.DJ.Model.Enum;

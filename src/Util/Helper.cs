@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using System.Collections.Generic;
-using Crosstales.Common.Audio;
 using Crosstales.Common.Util;
 using Crosstales.DJ.Model;
 using Crosstales.DJ.Model.Enum;

@@ -15,5 +15,22 @@ namespace Crosstales.Common.Util
         private bool isFocused;
 
         #endregion
+
+
+        #region MonoBehaviour methods
+
+        private void OnApplicationFocus(bool hasFocus)
+        {
+            isFocused = hasFocus;
+
+            // The selected objects are only active while the application has the focus.
+            foreach (GameObject go in Objects)
+            {
+                if (go != null)
+                    go.SetActive(isFocused);
+            }
+        }
+
+        #endregion
     }
 }

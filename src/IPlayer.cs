@@ -1,0 +1,7 @@
+namespace Crosstales.DJ
+{
+   /// <summary>Interface for all players.</summary>
+   public interface IPlayer
+   {
+   }
+}

@@ -1,0 +1,7 @@
+namespace Crosstales.DJ.Provider
+{
+   /// <summary>Interface for all record providers.</summary>
+   public interface IRecordProvider
+   {
+   }
+}

@@ -1,0 +1,7 @@
+namespace Crosstales.DJ.Set
+{
+   /// <summary>Interface for all sets.</summary>
+   public interface ISet
+   {
+   }
+}
