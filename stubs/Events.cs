@@ -1,7 +1,6 @@
 // Stand-in for the game engine (not the engine itself): events that scripts and the inspector wire up.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -27,24 +26,24 @@ namespace UnityEngine.Events
    [Serializable]
    public class UnityEvent : UnityEventBase<UnityAction>
    {
-      public void Invoke() => listeners.ToArray().ToList().ForEach(call => call());
+      public void Invoke() => Array.ForEach(listeners.ToArray(), call => call());
    }
 
    [Serializable]
    public class UnityEvent<T0> : UnityEventBase<UnityAction<T0>>
    {
-      public void Invoke(T0 arg0) => listeners.ToArray().ToList().ForEach(call => call(arg0));
+      public void Invoke(T0 arg0) => Array.ForEach(listeners.ToArray(), call => call(arg0));
    }
 
    [Serializable]
    public class UnityEvent<T0, T1, T2> : UnityEventBase<UnityAction<T0, T1, T2>>
    {
-      public void Invoke(T0 arg0, T1 arg1, T2 arg2) => listeners.ToArray().ToList().ForEach(call => call(arg0, arg1, arg2));
+      public void Invoke(T0 arg0, T1 arg1, T2 arg2) => Array.ForEach(listeners.ToArray(), call => call(arg0, arg1, arg2));
    }
 
    [Serializable]
    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase<UnityAction<T0, T1, T2, T3>>
    {
-      public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => listeners.ToArray().ToList().ForEach(call => call(arg0, arg1, arg2, arg3));
+      public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => Array.ForEach(listeners.ToArray(), call => call(arg0, arg1, arg2, arg3));
    }
 }

@@ -89,8 +89,6 @@ namespace UnityEngine
 
       public Transform transform { get; }
 
-      public GameObject gameObject => this;
-
       #endregion
 
 

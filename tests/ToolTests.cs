@@ -148,8 +148,8 @@ namespace Crosstales.DJ.Tests
          Assert.InRange(source.timeSamples, 1, turntable.SamplePosition);
          Assert.True(turntable.isMuted);
 
-         Wait(() => !source.isPlaying);
-         Assert.Null(source.clip);
+         Wait(() => source.clip == null);
+         Assert.False(source.isPlaying);
       }
 
       [Fact]
