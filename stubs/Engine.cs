@@ -110,7 +110,7 @@ namespace UnityEngine
       /// <summary>Tells every active script that the application gained or lost the focus.</summary>
       public static void Focus(bool hasFocus)
       {
-         foreach (Behaviour behaviour in liveBehaviours().Where(b => b.gameObject.activeInHierarchy))
+         foreach (Behaviour behaviour in liveBehaviours())
             send(behaviour, "OnApplicationFocus", hasFocus);
       }
 
