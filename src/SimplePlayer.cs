@@ -764,9 +764,10 @@ namespace Crosstales.DJ
          base.onErrorInfo(record, info);
 
          // After an error the player either skips to the next record in the current direction or
-         // stops. Without this step, a failing record would halt endless play silently.
+         // stops. Without this step, a failing record would halt endless play silently. The skip
+         // waits Constants.PLAY_CALL_SPEED, so the throttle in Play does not drop it.
          if (playEndless)
-            playEndlessly();
+            Invoke(nameof(playEndlessly), Constants.PLAY_CALL_SPEED);
          else
             Stop();
       }

@@ -422,7 +422,7 @@ namespace Crosstales.DJ
                   }
                }
             }
-            else
+            // The clip follows too, so a streamed clip plays on to the record's end after a seek.
             {
                if (existsSource && Source.clip != null)
                {
@@ -496,7 +496,7 @@ namespace Crosstales.DJ
                   }
                }
             }
-            else
+            // The clip follows too, so a streamed clip plays on to the record's end after a seek.
             {
                if (existsSource && Source.clip != null)
                {
@@ -533,7 +533,7 @@ namespace Crosstales.DJ
                   }
                }
             }
-            else
+            // The clip follows too, so a streamed clip plays on to the record's end after a seek.
             {
                if (existsSource && Source.clip != null)
                {
@@ -2423,8 +2423,8 @@ namespace Crosstales.DJ
          {
             // A buffer for the whole track with room to spare. For example, 180 s, 44100 Hz and 2
             // channels give 15,876,000 samples, plus 256 reserve. Duration was truncated to whole
-            // seconds, so up to one second of audio at the end may be lost.
-            int samples = (int)(duration * SampleRate * Channels + sampleReserve);
+            // seconds, so one second is added for the part-second at the end.
+            int samples = (int)((duration + 1) * SampleRate * Channels + sampleReserve);
             float[] data = new float[samples];
             int read = nLayerReader.ReadSamples(data, 0, samples);
 
@@ -2445,7 +2445,7 @@ namespace Crosstales.DJ
          {
             int read;
 
-            int samples = (int)(duration * SampleRate * Channels + sampleReserve);
+            int samples = (int)((duration + 1) * SampleRate * Channels + sampleReserve);
 
             // 16-bit PCM from NAudio needs 2 bytes per sample.
             byte[] data = new byte[samples * 2];
@@ -2468,7 +2468,7 @@ namespace Crosstales.DJ
 
          if (nVorbisReader != null)
          {
-            int samples = (int)(duration * SampleRate * Channels + sampleReserve);
+            int samples = (int)((duration + 1) * SampleRate * Channels + sampleReserve);
             float[] data = new float[samples];
             int read = nVorbisReader.ReadSamples(data, 0, samples);
             pcmData = new float[read];

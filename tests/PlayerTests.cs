@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Crosstales.DJ.Model;
@@ -78,8 +79,26 @@ namespace Crosstales.DJ.Tests
       }
 
       [Fact]
+      public void EndlessPlaySkipsRecordThatFails()
+      {
+         // The missing record sorts last, so it comes up after a record ends.
+         Write("list.m3u", string.Join("\n", Data("tagged.mp3"), Data("unknown.mp3")));
+         SimplePlayer sp = player("P");
+         sp.PlayOnStart = true;
+
+         Wait(() => started.Count == 2);
+         Assert.Equal(new[] { "P:tagged.mp3", "P:tagged.mp3" }, started);
+      }
+
+      [Fact]
       public void FaderCrossfadesToTheOtherPlayer()
       {
+         // Three records of 3.5 s, longer than a fade.
+         string[] files = new[] { "a.ogg", "b.ogg", "c.ogg" }.Select(name => Path.Combine(Temp, name)).ToArray();
+         foreach (string file in files)
+            File.Copy(Data("long.ogg"), file);
+         Write("list.m3u", string.Join("\n", files));
+
          SimplePlayer a = player("A");
          SimplePlayer b = player("B");
          RecordFader fader = a.gameObject.AddComponent<RecordFader>();
@@ -95,10 +114,14 @@ namespace Crosstales.DJ.Tests
          Assert.True(fader.isFading);
          Assert.InRange(a.Source.volume, 0.01f, 0.99f);
          Assert.InRange(b.Source.volume, 0.01f, 0.99f);
-         Assert.Equal(new[] { "A:Artist_Name-Song_Title.mp3", "B:tagged.mp3" }, started);
+         Assert.Equal(new[] { "A:a.ogg", "B:b.ogg" }, started);
 
          Wait(() => !fader.isFading);
          Assert.Equal((1f, 1f), (a.Source.volume, b.Source.volume));
+
+         // Each fade hands over to the other player, which plays on to the next fade.
+         Wait(() => started.Count == 4);
+         Assert.Equal(new[] { "A:a.ogg", "B:b.ogg", "A:c.ogg", "B:a.ogg" }, started);
       }
    }
 }

@@ -173,6 +173,10 @@ namespace Crosstales.DJ.Tests
          Engine.RunFor(0.05f);
          Assert.Equal(new[] { "Charlie", "Bravo" }, titles(records.GetRecords()));
          Assert.Equal(2, changes);
+
+         // A removed filter filters nothing.
+         records.Filter = null;
+         Assert.Equal(4, records.CountRecords());
       }
    }
 }

@@ -50,6 +50,10 @@ namespace Crosstales.DJ.Tests
 
          Assert.Equal(120, BPMAnalyzer.AnalyzeBPM(data, 44100, 1));
 
+         // The same clicks every 0.6 s in stereo: 100 BPM.
+         float[] stereo = Enumerable.Range(0, 44100 * 8).Select(ii => ii / 2 % 26460 < 882 ? Mathf.Sin(ii / 2 * 0.14f) : 0f).ToArray();
+         Assert.Equal(100, BPMAnalyzer.AnalyzeBPM(stereo, 44100, 2));
+
          AudioClip clip = AudioClip.Create("clicks", data.Length, 1, 44100, false);
          clip.SetData(data, 0);
          Assert.Equal(120, BPMAnalyzer.AnalyzeBPM(clip));
@@ -68,10 +72,10 @@ namespace Crosstales.DJ.Tests
       }
 
       [Theory]
-      [InlineData(PointMode.SECONDS)]
-      [InlineData(PointMode.SAMPLES)]
-      [InlineData(PointMode.PERCENTAGE)]
-      public void LooperLoopsRecord(PointMode mode)
+      [InlineData(PointMode.SECONDS, "tagged.mp3")]
+      [InlineData(PointMode.SAMPLES, "tagged.mp3")]
+      [InlineData(PointMode.PERCENTAGE, "tagged.ogg")]
+      public void LooperLoopsRecord(PointMode mode, string file)
       {
          Looper looper = turntable.gameObject.AddComponent<Looper>();
          looper.Player = turntable;
@@ -84,8 +88,9 @@ namespace Crosstales.DJ.Tests
          float first = -1f;
          turntable.OnAudioStart += r => first = turntable.Elapsed;
 
-         turntable.Play(new Record(Data("tagged.mp3")));
-         Wait(() => loops.Count >= 3);
+         turntable.Play(new Record(Data(file)));
+         // Six loops outlast the record, so the seeks must move the clip too.
+         Wait(() => loops.Count >= 6);
 
          Assert.InRange(first, 0.35f, 0.45f);
          Assert.All(loops, elapsed => Assert.InRange(elapsed, 0.55f, 0.7f));
@@ -110,8 +115,10 @@ namespace Crosstales.DJ.Tests
          Assert.All(positions, position => Assert.InRange(position, 0.499f, 0.6f));
       }
 
-      [Fact]
-      public void LoadAudioClipDecodesRecord()
+      [Theory]
+      [InlineData("long.mp3")]
+      [InlineData("long.ogg")]
+      public void LoadAudioClipDecodesRecord(string file)
       {
          LoadAudioClip loader = turntable.gameObject.AddComponent<LoadAudioClip>();
          loader.Player = turntable;
@@ -119,7 +126,7 @@ namespace Crosstales.DJ.Tests
          loader.OnLoadClipStart += r => events.Add("Start");
          loader.OnLoadClipEnd += (r, c) => events.Add("End");
 
-         loader.LoadClip(Data("tagged.mp3"));
+         loader.LoadClip(Data(file));
          Wait(() => events.Contains("End"));
 
          AudioClip clip = loader.LastAudioClip;
@@ -128,7 +135,8 @@ namespace Crosstales.DJ.Tests
 
          Assert.Equal(new[] { "Start", "End" }, events);
          Assert.Equal((2, 44100), (clip.channels, clip.frequency));
-         Assert.InRange(clip.samples, 44100 - 128, 44100 + 128);
+         // 3.5 s; an MP3 adds up to one frame of encoder padding.
+         Assert.InRange(clip.samples, 154350 - 128, 154350 + 1200);
          Assert.InRange(samples.Max(), 0.4f, 0.6f);
          Assert.False(turntable.isMuted);
       }

@@ -1398,7 +1398,7 @@ namespace Crosstales.DJ.Set
          if (_filter?.isFiltering == true)
             return _filter;
 
-         if (filter.isFiltering == false)
+         if (filter?.isFiltering != true)
             return null;
 
          return filter;

@@ -136,13 +136,15 @@ namespace Crosstales.DJ.Tool
             bpmMatchDatas[ii].Match = 0f;
          }
 
-         // Both ratios equal 1, so this reduces to the integer division frequency / sampleSplit.
-         // For example, 44100 / 100 gives 441 samples per frame. A sampleSplit of 0 throws
+         // Both ratios equal 1, so this reduces to the integer division frequency / sampleSplit,
+         // taken for each channel of the interleaved data. For example, 44100 / 100 gives 441
+         // samples per frame, 882 values in stereo. A sampleSplit of 0 throws
          // DivideByZeroException.
-         int computedFrameSize = Mathf.FloorToInt((float)frequency / frequency * ((float)channels / channels) * (frequency / sampleSplit));
+         int computedFrameSize = Mathf.FloorToInt((float)frequency / frequency * ((float)channels / channels) * (frequency / sampleSplit)) * channels;
 
          float[] volumeArr = createVolumeArray(data, frequency, channels, computedFrameSize);
-         int bpm = searchBpm(volumeArr, frequency, computedFrameSize);
+         // A second holds frequency × channels interleaved values.
+         int bpm = searchBpm(volumeArr, frequency * channels, computedFrameSize);
 
          Debug.Log("Matched BPM : " + bpm);
 

@@ -144,13 +144,14 @@ namespace Crosstales.DJ.Tool
          // disabled value.
          if (autoFade && fadeTime >= 2f && playerA != playerB)
          {
-            // With the default 15 s fade, B starts when A has at most 15.3 s left.
-            if (playerA.isAudioPlaying && !fadeB && playerA.Duration - playerA.Elapsed <= fadeTime + reserveTime)
+            // With the default 15 s fade, B starts when A has at most 15.3 s left. A player stopped
+            // by a fade reports its audio until its coroutine ends, so isPlayback is checked too.
+            if (playerA.isAudioPlaying && playerA.isPlayback && !fadeB && playerA.Duration - playerA.Elapsed <= fadeTime + reserveTime)
             {
                FadeB();
             }
 
-            if (playerB.isAudioPlaying && !fadeA && playerB.Duration - playerB.Elapsed <= fadeTime + reserveTime)
+            if (playerB.isAudioPlaying && playerB.isPlayback && !fadeA && playerB.Duration - playerB.Elapsed <= fadeTime + reserveTime)
             {
                FadeA();
             }
