@@ -83,6 +83,7 @@ namespace Crosstales.DJ.Example
          Engine.RunUntil(() => failed || (provider.isReady && done.Count >= player.Records.Count), seconds);
 
          // Gives the turntable's play-time thread the time to see the end.
+         player.Stop();
          Engine.RunFor(0.2f);
 
          Console.WriteLine($"Records played: {Context.TotalRecordsPlayed}, play time: {Context.TotalPlayTime:N1} s");
