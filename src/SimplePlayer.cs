@@ -707,7 +707,9 @@ namespace Crosstales.DJ
 
       private void play()
       {
-         Turntable.Play();
+         // A Stop during the start delay cancels the deferred start.
+         if (!stopped)
+            Turntable.Play();
       }
 
       private RecordFilter getFilter(RecordFilter _filter = null)

@@ -91,6 +91,19 @@ namespace Crosstales.DJ.Tests
       }
 
       [Fact]
+      public void StopDuringTheStartDelayKeepsPlayerStopped()
+      {
+         SimplePlayer sp = player("P");
+         Wait(() => set.isReady);
+
+         // Play starts the turntable only after Constants.INVOKE_DELAY; a Stop within it holds.
+         sp.Play();
+         sp.Stop();
+         Engine.RunFor(0.5f);
+         Assert.Empty(started);
+      }
+
+      [Fact]
       public void FaderCrossfadesToTheOtherPlayer()
       {
          // Three records of 3.5 s, longer than a fade.
