@@ -511,9 +511,9 @@ namespace Crosstales.DJ
             Stop();
 
             // A record counts as unplayable when it is null or has neither a file path nor a clip.
-            // Only then is the next record pulled from the set, using the global filter and the
-            // current random setting.
-            if (Turntable.Record == null || string.IsNullOrEmpty(Turntable.Record.FilePath) && Turntable.Record.Clip == null)
+            // Only then is the next record pulled from the set, if there is one, using the global
+            // filter and the current random setting.
+            if (Set != null && (Turntable.Record == null || string.IsNullOrEmpty(Turntable.Record.FilePath) && Turntable.Record.Clip == null))
             {
                Turntable.Record = Set.Next(playRandom, getFilter());
             }
@@ -797,7 +797,8 @@ namespace Crosstales.DJ
 
          // Re-selecting the record after a filter change keeps the turntable on a record the new
          // filter allows. Index -1 is passed through to the set for it to resolve.
-         Turntable.Record = Set.RecordFromIndex(playRandom, -1, getFilter());
+         if (Set != null)
+            Turntable.Record = Set.RecordFromIndex(playRandom, -1, getFilter());
 
          if (!Crosstales.Common.Util.BaseHelper.isEditorMode)
          {

@@ -1289,6 +1289,9 @@ namespace Crosstales.DJ
          {
             if (playback && !stopped && bufferAvailable)
             {
+               // Cleared first, so a short read leaves silence and not the samples of the last block.
+               Array.Clear(data, 0, data.Length);
+
                if (Codec == AudioCodec.MP3_CTNLayer)
                {
                   if (nLayerReader != null)
@@ -1316,7 +1319,7 @@ namespace Crosstales.DJ
                         int read = nAudioReader.Read(bData, 0, bData.Length);
 
                         // On a short read only the converted part is copied. The rest of data
-                        // keeps whatever was in it before.
+                        // stays silent.
                         if (read > 0)
                         {
                            float[] fData = bData.CTToFloatArray(read);
@@ -1858,7 +1861,9 @@ namespace Crosstales.DJ
                         }
                         else
                         {
-                           Debug.Log($"Error while getting file size: {www.error}");
+                           error = true;
+                           errorMessage = $"{_record}{Environment.NewLine}Could not download the file: {www.error}";
+                           Debug.LogError(errorMessage, this);
                         }
                      }
                   }
@@ -1871,6 +1876,16 @@ namespace Crosstales.DJ
                      float bufferCurrentProgress = 0f;
                      bool buffered = false;
                      int totalSize = (int)_record.FileSize;
+
+                     // Reading FileSize starts its load. The size is read again once it is loaded,
+                     // so totalSize and the thresholds below come from the real size.
+                     do
+                     {
+                        yield return null;
+                     }
+                     while (!_record.isFileSizeLoaded);
+
+                     totalSize = (int)_record.FileSize;
 
                      int sizeForBufferStart = BufferSize;
 
@@ -1885,14 +1900,6 @@ namespace Crosstales.DJ
 
                      using (ms = new MemoryCacheStream(CacheStreamSize, Config.MAX_CACHESTREAMSIZE * 1024))
                      {
-                        // FileSize is read before this wait but checked after it. So totalSize and
-                        // sizeForBufferStart may come from a FileSize that was not yet loaded.
-                        do
-                        {
-                           yield return null;
-                        }
-                        while (!_record.isFileSizeLoaded);
-
                         if (sizeForBufferStart <= 0)
                         {
                            errorMessage = "File has an invalid size: " + _record;
@@ -1944,7 +1951,7 @@ namespace Crosstales.DJ
 
                               yield return null;
                            }
-                           while (playback && !stopped && ms.Length < sizeForBufferStart);
+                           while (playback && !stopped && !buffered && ms.Length < sizeForBufferStart);
 
                            BufferProgress = 1f;
                            onBufferingProgressUpdate(_record, BufferProgress);
@@ -2613,14 +2620,16 @@ namespace Crosstales.DJ
                         {
                            Destroy(ac);
                         }
+
+                        if (!cache)
+                           onAudioEnd(_record);
                      }
                      else
                      {
-                        Debug.LogError($"Could not load the record: {_record} ({(ac == null ? "fail" : ac.loadState.ToString())})", this);
+                        errorMessage = $"Could not load the record: {_record} ({(ac == null ? "fail" : ac.loadState.ToString())})";
+                        Debug.LogError(errorMessage, this);
+                        onErrorInfo(_record, errorMessage);
                      }
-
-                     if (!cache)
-                        onAudioEnd(_record);
                   }
                   else
                   {

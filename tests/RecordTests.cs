@@ -49,6 +49,14 @@ namespace Crosstales.DJ.Tests
          // Without the tag the duration is estimated from the size, at 128 kbit/s.
          Record plain = new Record(Data("tagged.mp3"));
          Assert.Equal(mp3.FileSize / 16000f, plain.Duration);
+         // A playlist's unknown length of -1 leaves the estimate.
+         Assert.Equal(plain.Duration, new Record(new M3UEntry { FilePath = Data("tagged.mp3"), Length = -1 }, false, false).Duration);
+
+         // Equal records hash alike, whatever their rating and before or after their tag loads.
+         Record lazy = new Record(Data("tagged.mp3"));
+         int hash = lazy.GetHashCode();
+         Assert.Equal("Test Title", lazy.Tag.Title);
+         Assert.Equal((hash, hash), (lazy.GetHashCode(), new Record(Data("tagged.mp3"), true) { Rating = 4f }.GetHashCode()));
          Assert.Equal(128, plain.Bitrate);
 
          Record aiff = new Record(Data("tone.aif"), true);
@@ -71,6 +79,7 @@ namespace Crosstales.DJ.Tests
 
          Helper.SaveAsM3U(Path.Combine(Temp, "out.m3u"), records);
          Helper.SaveAsPLS(Path.Combine(Temp, "out.pls"), records);
+         records[1].Artist = "Rock & <Roll>";
          Helper.SaveAsXSPF(Path.Combine(Temp, "out.xspf"), records);
 
          foreach (string name in new[] { "out.m3u", "out.pls" })
@@ -88,6 +97,7 @@ namespace Crosstales.DJ.Tests
          Assert.Contains("<location>" + records[0].Url + "</location>", xspf);
          Assert.Contains("<creator>Test Artist</creator>", xspf);
          Assert.Contains("<duration>1000</duration>", xspf);
+         Assert.Equal("Rock & <Roll>", System.Xml.Linq.XDocument.Parse(xspf).Descendants("{http://xspf.org/ns/0/}creator").Last().Value);
 
          Assert.Equal((AudioFormat.OGG, AudioFormat.MP3), (Helper.AudioFormatFromString("Ogg"), Helper.AudioFormatFromString("wav")));
          Assert.Equal((40, 96, 128), (Helper.NearestBitrate(36, AudioFormat.MP3), Helper.NearestBitrate(100, AudioFormat.OGG), Helper.NearestBitrate(100, AudioFormat.WAV)));

@@ -141,6 +141,13 @@ namespace Crosstales.DJ.Tests
             Assert.Equal(1f, progress.Last());
             Assert.Equal(new FileInfo(Data("tagged.mp3")).Length, record.FileSize);
             Assert.Contains(server.Requests, headers => headers["X-Token"] == "secret");
+
+            // A buffer larger than the file starts playback once the download ends.
+            events.Clear();
+            turntable.UseAutomaticBufferSize = false;
+            Engine.RunFor(0.2f);
+            playToEnd(new Record(server.Url + "Artist_Name-Song_Title.mp3"));
+            Assert.Equal(new[] { "PlaybackStart", "BufferingStart", "BufferingEnd", "AudioStart", "Cached", "AudioEnd", "PlaybackEnd" }, events);
          }
       }
 
@@ -207,7 +214,23 @@ namespace Crosstales.DJ.Tests
          playToEnd(new Record(Path.Combine(Temp, "missing.mp3")));
          Assert.StartsWith("Error: File has an invalid size", events[^2]);
 
+         // Without streaming, a failed download is reported too.
          events.Clear();
+         turntable.Streaming = false;
+         Engine.RunFor(0.2f);
+         playToEnd(new Record(Path.Combine(Temp, "missing.mp3")));
+         Assert.Contains("Could not download the file", events[^2]);
+
+         // A download that gives no clip is an error, with no end of audio that never started.
+         events.Clear();
+         File.WriteAllBytes(Path.Combine(Temp, "song.xm"), new byte[64]);
+         Engine.RunFor(0.2f);
+         playToEnd(new Record(Path.Combine(Temp, "song.xm")));
+         Assert.Equal(new[] { "PlaybackStart", "BufferingStart", "PlaybackEnd" }, events.Where(e => !e.StartsWith("Error: Could not load the record")));
+         Assert.Single(events, e => e.StartsWith("Error: "));
+
+         events.Clear();
+         turntable.Streaming = true;
          turntable.Play(new Record());
          Assert.Equal(new[] { "Error: 'Record', 'FilePath' or 'Clip' is null! Please add a valid record before calling 'Play()'!" }, events);
 

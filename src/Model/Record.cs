@@ -230,7 +230,8 @@ namespace Crosstales.DJ.Model
             return duration;
          }
 
-         set { duration = Mathf.Abs(value); }
+         // A negative value, such as a playlist's -1 for an unknown length, leaves the estimate.
+         set { duration = Mathf.Max(0f, value); }
       }
 
       /// <summary>Genre info of the audio record.</summary>
@@ -533,8 +534,7 @@ namespace Crosstales.DJ.Model
       /// <param name="readFileSize">Read the file size.</param>
       public Record(M3UEntry entry, bool loadTag, bool readFileSize) : this(entry.FilePath, loadTag, readFileSize)
       {
-         // The setter stores an absolute value. A -1 length from a playlist becomes 1 s and blocks
-         // the estimate.
+         // A -1 length from a playlist is stored as 0, which leaves the estimate.
          Duration = entry.Length;
          // Set after the chained constructor, so an early tag parse can be replaced by the
          // playlist title. It sticks, because Title only parses when the field is null.
@@ -1062,9 +1062,9 @@ namespace Crosstales.DJ.Model
       {
          if (!string.IsNullOrEmpty(text) && maxLength > 0 && text.Length > maxLength)
          {
-            // The result is maxLength + 2 characters long: maxLength - 1 characters plus "...".
+            // The result is maxLength characters long: maxLength - 3 characters plus "...".
             // maxLength of 0 or less means no limit.
-            return text.Substring(0, maxLength - 1) + "...";
+            return maxLength > 3 ? text.Substring(0, maxLength - 3) + "..." : text.Substring(0, maxLength);
          }
 
          return text;
@@ -1091,33 +1091,14 @@ namespace Crosstales.DJ.Model
       {
          int hash = 0;
 
+         // Only the path and the clip count, as in Equals, so records that Equals treats as equal
+         // hash alike and the hash does not change when properties are read or the tag loads.
          if (FilePath != null)
             hash += FilePath.GetHashCode();
 
-         // The hash mixes in mutable and lazily filled fields, so it can change after properties
-         // are read or the tag loads. It also differs between records that Equals treats as equal.
-         hash += (int)(Rating * 10f);
-         hash += Channels * 17;
-         hash += SampleRate * 17;
-         hash += Samples * 17;
+         if (Clip != null)
+            hash += Clip.GetHashCode();
 
-         if (name != null)
-            hash += name.GetHashCode();
-
-         if (title != null)
-            hash += title.GetHashCode();
-
-         if (artist != null)
-            hash += artist.GetHashCode();
-
-         if (album != null)
-            hash += album.GetHashCode();
-
-         if (IconUrl != null)
-            hash += IconUrl.GetHashCode();
-
-         hash += year * 17;
-         
          return hash;
       }
 

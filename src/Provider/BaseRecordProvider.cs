@@ -151,13 +151,16 @@ namespace Crosstales.DJ.Provider
 
             Records.Clear();
 
-            // In editor mode nothing is scheduled, so the list stays cleared and loading stays
-            // true until a later load finishes.
+            // In editor mode nothing is scheduled, so the load runs at once.
             if (!BaseHelper.isEditorMode)
             {
                // The load runs after a delay of 0.1 s, so the clear above and the ready flag take
                // effect before the list is filled.
                Invoke(nameof(load), 0.1f);
+            }
+            else
+            {
+               load();
             }
          }
       }

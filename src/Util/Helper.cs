@@ -325,10 +325,10 @@ namespace Crosstales.DJ.Util
 
       #region Private methods      
       /// <summary>
-      /// Replaces "&amp;" with "+" and drops "°", so "Rock &amp; Roll" becomes "Rock + Roll". A
-      /// null input returns null, and StringBuilder.Append writes nothing for null.
+      /// Drops "°" and escapes the XML characters, so "Rock &amp; Roll" becomes "Rock &amp;amp; Roll".
+      /// A null input returns null, and StringBuilder.Append writes nothing for null.
       /// </summary>
-      private static string cleanForXSPF(string input) => input?.Replace("&", "+").Replace("°", string.Empty);
+      private static string cleanForXSPF(string input) => System.Security.SecurityElement.Escape(input?.Replace("°", string.Empty));
 
       #endregion
    }
