@@ -135,6 +135,11 @@ namespace Crosstales.DJ.Tests
          // Each fade hands over to the other player, which plays on to the next fade.
          Wait(() => started.Count == 4);
          Assert.Equal(new[] { "A:a.ogg", "B:b.ogg", "A:c.ogg", "B:a.ogg" }, started);
+
+         // A fade started during the other one takes over from it, and the fades go on.
+         fader.FadeA();
+         Wait(() => started.Count == 6);
+         Assert.StartsWith("B:", started[5]);
       }
    }
 }

@@ -59,6 +59,25 @@ namespace Crosstales.DJ.Tests
       protected static T Add<T>(string name = "GameObject") where T : Component => new GameObject(name).AddComponent<T>();
 
       protected static void Wait(Func<bool> condition, float timeout = 10f) => Assert.True(Engine.RunUntil(condition, timeout), "Timed out");
+
+      /// <summary>Runs the action and returns the errors and exceptions that it logged.</summary>
+      protected static string Errors(Action action)
+      {
+         TextWriter error = Console.Error;
+         StringWriter log = new StringWriter();
+         Console.SetError(log);
+
+         try
+         {
+            action();
+         }
+         finally
+         {
+            Console.SetError(error);
+         }
+
+         return log.ToString();
+      }
    }
 
    /// <summary>HTTP server on 127.0.0.1 serving the test data and given texts; it keeps the request headers.</summary>

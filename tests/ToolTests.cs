@@ -58,6 +58,8 @@ namespace Crosstales.DJ.Tests
          clip.SetData(data, 0);
          Assert.Equal(120, BPMAnalyzer.AnalyzeBPM(clip));
          Assert.Equal(-1, BPMAnalyzer.AnalyzeBPM(AudioClip.Create("stream", 100, 1, 44100, true)));
+         // A source without a clip has nothing to analyze.
+         Assert.Equal(-1, Add<AudioSource>("Empty").gameObject.AddComponent<BPMAnalyzer>().AnalyzeBPM());
 
          BPMAnalyzer analyzer = addInactive<BPMAnalyzer>(a =>
          {
@@ -85,10 +87,9 @@ namespace Crosstales.DJ.Tests
          int unityEvents = 0;
          looper.OnLoopPositionReached += (r, lp) => loops.Add(turntable.Elapsed);
          looper.OnLoopPosition.AddListener(() => unityEvents++);
-         float first = -1f;
-         turntable.OnAudioStart += r => first = turntable.Elapsed;
-
          turntable.Play(new Record(Data(file)));
+         Wait(() => turntable.isAudioPlaying);
+         float first = turntable.Elapsed;
          // Six loops outlast the record, so the seeks must move the clip too.
          Wait(() => loops.Count >= 6);
 
@@ -156,13 +157,34 @@ namespace Crosstales.DJ.Tests
          Assert.InRange(source.timeSamples, 1, turntable.SamplePosition);
          Assert.True(turntable.isMuted);
 
+         // A disabled speaker gives the sound back to the origin.
+         speaker.enabled = false;
+         Assert.False(turntable.isMuted);
+         speaker.enabled = true;
+         Wait(() => source.isPlaying);
+         Assert.True(turntable.isMuted);
+
          Wait(() => source.clip == null);
          Assert.False(source.isPlaying);
+         Assert.False(turntable.isMuted);
+
+         // A player given after the start plays its own clip on the speaker.
+         Loudspeaker late = Add<Loudspeaker>("Late");
+         Engine.Frame();
+         Turntable other = Add<Turntable>("Other");
+         late.Player = other;
+         other.Play(new Record(Data("tone.wav")));
+         Wait(() => late.GetComponent<AudioSource>().isPlaying);
+         Assert.Same(other.Source.clip, late.GetComponent<AudioSource>().clip);
       }
 
       [Fact]
       public void RecordSaverWritesWav()
       {
+         // Without a player the saver idles.
+         Add<RecordSaver>("Idle");
+         Assert.DoesNotContain("Exception", Errors(() => Engine.RunFor(0.1f)));
+
          RecordSaver saver = Add<RecordSaver>("Saver");
          saver.Player = turntable;
          saver.OutputPath = Temp;

@@ -109,11 +109,9 @@ namespace Crosstales.DJ.Tool
       /// <returns>BPM of the current AudioClip of the AudioSource (0 if noting was found).</returns>
       public int AnalyzeBPM()
       {
-         // This reads the whole clip into memory before analysis.
-         float[] data = getData(Source.clip);
-         AudioClip clip = Source.clip;
-
-         LastBPM = AnalyzeBPM(data, clip.frequency, clip.channels, SampleSplit);
+         // This reads the whole clip into memory before analysis. A missing or streamed clip
+         // gives -1.
+         LastBPM = AnalyzeBPM(Source.clip, SampleSplit);
          return LastBPM;
       }
 

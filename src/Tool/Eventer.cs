@@ -118,7 +118,7 @@ namespace Crosstales.DJ.Tool
       private void FixedUpdate()
       {
          // Any state other than playback re-arms the event for the next play.
-         if (Event != null && Player.isPlayback) // only check in playback
+         if (Event != null && Player != null && Player.isPlayback) // only check in playback
          {
             switch (Mode)
             {

@@ -183,6 +183,8 @@ namespace Crosstales.DJ.Tool
       {
          if (Player != null)
          {
+            // Removed first, so a player already given through the property is subscribed once.
+            Player.OnAudioStart -= onAudioStart;
             Player.OnAudioStart += onAudioStart;
          }
       }
@@ -195,9 +197,8 @@ namespace Crosstales.DJ.Tool
 
       private void FixedUpdate()
       {
-         // Runs only while the player is in playback and a loop is assigned; player itself is not
-         // null-checked here, so a Looper needs a Player before its first FixedUpdate.
-         if (loop != null && player.isPlayback)
+         // Runs only while a player is in playback and a loop is assigned.
+         if (loop != null && player != null && player.isPlayback)
          {
             switch (Mode)
             {

@@ -52,6 +52,8 @@ namespace Crosstales.DJ.Tool
                Player.CaptureDataStream = true;
                Player.ForceInternalMP3Codec = true;
                Player.ForceInternalOGGCodec = true;
+
+               source = Player.Source;
             }
          }
       }
@@ -87,6 +89,10 @@ namespace Crosstales.DJ.Tool
          if (clip != null)
             Destroy(clip);
 
+         // Gives the sound back to the origin that this speaker silenced.
+         if (!stopped && silenceSource && Player != null)
+            Player.isMuted = false;
+
          this.stopped = true;
       }
 
@@ -109,7 +115,7 @@ namespace Crosstales.DJ.Tool
       {
          if (!audioSource.mute)
          {
-            if (Player.isAudioPlaying)
+            if (Player != null && Player.isAudioPlaying)
             {
                if (stopped)
                {

@@ -120,6 +120,9 @@ namespace Crosstales.DJ.Tool
       {
          if (playerA != null && playerB != null && playerA != playerB)
          {
+            // Removed first, so a player already given through the properties is subscribed once.
+            playerA.OnPlaybackEnd -= onPlaybackEnd;
+            playerB.OnPlaybackEnd -= onPlaybackEnd;
             playerA.OnPlaybackEnd += onPlaybackEnd;
             playerB.OnPlaybackEnd += onPlaybackEnd;
 
@@ -192,7 +195,9 @@ namespace Crosstales.DJ.Tool
       {
          fadeA = true;
 
-         // Only one fade runs at a time; starting one cancels any fade in progress.
+         // Only one fade runs at a time; starting one cancels any fade in progress and clears its
+         // flag.
+         fadeB = false;
          StopAllCoroutines();
          StartCoroutine(faderA());
       }
@@ -202,6 +207,7 @@ namespace Crosstales.DJ.Tool
       {
          fadeB = true;
 
+         fadeA = false;
          StopAllCoroutines();
          StartCoroutine(faderB());
       }

@@ -118,7 +118,7 @@ namespace Crosstales.DJ.Tool
 
         private void Update()
         {
-            if (Player.isAudioPlaying)
+            if (Player != null && Player.isAudioPlaying)
             {
                 // Only MP3 and OGG are recorded; the start offset is taken from the stream so
                 // recording begins where playback is.
