@@ -35,11 +35,11 @@ namespace Crosstales.DJ
         /// load.
         /// </summary>
         [FormerlySerializedAs("ClipCacheSize")]
-        [Header("Cache Settings"), Tooltip("Size of the clip cache in MB (default: 256)"), Range(16, 1024), SerializeField]
-        private int clipCacheSize = 256;
+        [Header("Cache Settings"), Tooltip("Size of the clip cache in MB (default: 256)"), Range(16, Constants.DEFAULT_MAX_CACHE_SIZE_CLIPS), SerializeField]
+        private int clipCacheSize = Constants.DEFAULT_CACHE_SIZE_CLIPS;
 
-        [FormerlySerializedAs("DataCacheSize"), Tooltip("Size of the data cache in MB (default: 128)"), Range(16, 1024), SerializeField]
-        private int dataCacheSize = 128;
+        [FormerlySerializedAs("DataCacheSize"), Tooltip("Size of the data cache in MB (default: 128)"), Range(16, Constants.DEFAULT_MAX_CACHE_SIZE_DATA), SerializeField]
+        private int dataCacheSize = Constants.DEFAULT_CACHE_SIZE_DATA;
 
         private Transform tf;
 
@@ -56,14 +56,14 @@ namespace Crosstales.DJ
             get => clipCacheSize * 1048576;
             // Takes bytes and truncates to whole MB, e.g. 300000000 gives 286 MB. Anything under
             // 16 MB becomes 16.
-            set => clipCacheSize = Mathf.Clamp(value / 1048576, 16, 1024);
+            set => clipCacheSize = Mathf.Clamp(value / 1048576, 16, Constants.DEFAULT_MAX_CACHE_SIZE_CLIPS);
         }
 
         /// <summary>Size of the data cache in bytes.</summary>
         public int DataCacheSize
         {
             get => dataCacheSize * 1048576;
-            set => dataCacheSize = Mathf.Clamp(value / 1048576, 16, 1024);
+            set => dataCacheSize = Mathf.Clamp(value / 1048576, 16, Constants.DEFAULT_MAX_CACHE_SIZE_DATA);
         }
 
         public int CurrentDataCacheSize
@@ -99,18 +99,18 @@ namespace Crosstales.DJ
             {
                 clipCacheSize = 16;
             }
-            else if (clipCacheSize > 1024)
+            else if (clipCacheSize > Constants.DEFAULT_MAX_CACHE_SIZE_CLIPS)
             {
-                clipCacheSize = 1024;
+                clipCacheSize = Constants.DEFAULT_MAX_CACHE_SIZE_CLIPS;
             }
 
             if (dataCacheSize <= 16)
             {
                 dataCacheSize = 16;
             }
-            else if (dataCacheSize > 1024)
+            else if (dataCacheSize > Constants.DEFAULT_MAX_CACHE_SIZE_DATA)
             {
-                dataCacheSize = 1024;
+                dataCacheSize = Constants.DEFAULT_MAX_CACHE_SIZE_DATA;
             }
         }
 

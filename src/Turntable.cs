@@ -810,8 +810,8 @@ namespace Crosstales.DJ
          }
          else
          {
-            if (bufferSize < 64)
-               bufferSize = 64;
+            if (bufferSize < Constants.MIN_OGG_BUFFERSIZE)
+               bufferSize = Constants.MIN_OGG_BUFFERSIZE;
 
             if (bufferSize < chunkSize)
             {

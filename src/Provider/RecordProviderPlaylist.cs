@@ -92,7 +92,7 @@ namespace Crosstales.DJ.Provider {
 
             // The key depends on uid, so each provider instance keeps its own saved address; it
             // has to be built after base.Awake, which uid is read after.
-            KEY_URL = "DJ_CFG_" + uid + "_URL";
+            KEY_URL = Constants.KEY_PREFIX + uid + "_URL";
             // A saved address overrides the one set in the inspector, so changing the serialized
             // url has no effect once a value has been stored.
             if (CTPlayerPrefs.HasKey(KEY_URL)) {
@@ -189,7 +189,7 @@ namespace Crosstales.DJ.Provider {
 
             // Only the first line decides whether #EXTINF tags are read; without #EXTM3U they are
             // skipped like any other comment.
-            if (lines[0].Trim().CTEquals("#EXTM3U")) {
+            if (lines[0].Trim().CTEquals(Constants.M3U_EXT_ID)) {
                 isExtendedM3U = true;
 
                 if (Config.DEBUG)
@@ -212,7 +212,7 @@ namespace Crosstales.DJ.Provider {
                         break; // until next records
                     }
 
-                    if (isExtendedM3U && line.StartsWith("#EXTINF")) {
+                    if (isExtendedM3U && line.StartsWith(Constants.M3U_EXT_INF_ID)) {
                         // "#EXTINF:215,Artist - Title" gives Length 215 and Title "Artist -
                         // Title"; a colon or comma inside the title cuts it short, because only
                         // the second piece after each split is kept.
@@ -323,7 +323,7 @@ namespace Crosstales.DJ.Provider {
 
                         // The key match is a substring test, so any line containing "file" starts
                         // an entry; a path containing "=" is cut at the first "=" after the key.
-                        if (line.CTContains("file")) {
+                        if (line.CTContains(Constants.PLS_FILE_ID)) {
                             PLSEntry entry = new PLSEntry();
 
                             var split = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
@@ -336,7 +336,7 @@ namespace Crosstales.DJ.Provider {
                                     i++;
                                     line = lines[i];
 
-                                    if (line.CTContains("title")) {
+                                    if (line.CTContains(Constants.PLS_TITLE_ID)) {
                                         split = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
                                         if (split.Length > 1) {
                                             entry.Title = split[1];
@@ -345,7 +345,7 @@ namespace Crosstales.DJ.Provider {
                                                 i++;
                                                 line = lines[i];
 
-                                                if (line.CTContains("length")) {
+                                                if (line.CTContains(Constants.PLS_LENGTH_ID)) {
                                                     split = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
                                                     if (split.Length > 1) {
                                                         Int32.TryParse(split[1], out entry.Length);
@@ -358,7 +358,7 @@ namespace Crosstales.DJ.Provider {
                                             }
                                         }
                                     }
-                                    else if (line.CTContains("length")) {
+                                    else if (line.CTContains(Constants.PLS_LENGTH_ID)) {
                                         split = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
                                         if (split.Length > 1) {
                                             Int32.TryParse(split[1], out entry.Length);
@@ -367,7 +367,7 @@ namespace Crosstales.DJ.Provider {
                                                 i++;
                                                 line = lines[i];
 
-                                                if (line.CTContains("title")) {
+                                                if (line.CTContains(Constants.PLS_TITLE_ID)) {
                                                     split = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
                                                     if (split.Length > 1) {
                                                         entry.Title = split[1];

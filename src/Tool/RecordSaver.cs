@@ -186,7 +186,7 @@ namespace Crosstales.DJ.Tool
             if (string.IsNullOrEmpty(fname))
             {
                 // Without a name, a timestamped file is used so successive saves don't collide.
-                string filename = string.Format("{0} - {1:yyyyMMdd HH_mm_ss}{2}", "DJ PRO", DateTime.Now, extension);
+                string filename = string.Format("{0} - {1:yyyyMMdd HH_mm_ss}{2}", Constants.ASSET_NAME, DateTime.Now, extension);
                 fullFile = FileHelper.ValidateFile(OutputPath + filename);
             }
             else

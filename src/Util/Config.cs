@@ -17,11 +17,11 @@ namespace Crosstales.DJ.Util
       /// <summary>Enable or disable debug logging for the asset.</summary>
       public static bool DEBUG = Crosstales.Common.Util.BaseConstants.DEV_DEBUG;
 
-      public static int DEFAULT_CHUNKSIZE = 4096;
+      public static int DEFAULT_CHUNKSIZE = Constants.DEFAULT_DEFAULT_CHUNKSIZE;
 
-      public static int DEFAULT_CACHESTREAMSIZE = 32768;
+      public static int DEFAULT_CACHESTREAMSIZE = Constants.DEFAULT_DEFAULT_CACHESTREAMSIZE;
 
-      public static int MAX_CACHESTREAMSIZE = 1048576;
+      public static int MAX_CACHESTREAMSIZE = Constants.DEFAULT_MAX_CACHESTREAMSIZE;
 
       /// <summary>
       /// Starts at the smallest OGG buffer size allowed by Constants.

@@ -61,7 +61,7 @@ namespace Crosstales.DJ.Util
       public const string KEY_DEFAULT_BUFFERSIZE = KEY_PREFIX + nameof(Config.DEFAULT_BUFFERSIZE);
 
       /// <summary>
-      /// Factory defaults used to reset Config; keep them equal to the initial values in Config.
+      /// Factory defaults: the initial values of Config.
       /// </summary>
       public const int DEFAULT_DEFAULT_CHUNKSIZE = 4096;
       public const int DEFAULT_DEFAULT_CACHESTREAMSIZE = 32768;
@@ -75,7 +75,7 @@ namespace Crosstales.DJ.Util
       public const int MIN_OGG_BUFFERSIZE = 64;
 
       /// <summary>
-      /// Default and upper limits for the number of cached clips and data entries.
+      /// Default and upper sizes in MB of the clip and data caches.
       /// </summary>
       public const int DEFAULT_CACHE_SIZE_CLIPS = 256;
       public const int DEFAULT_CACHE_SIZE_DATA = 128;
