@@ -373,7 +373,7 @@ namespace Crosstales.DJ
                {
                   // Samples is 0 when the duration is 0, and a float divided by zero gives NaN or
                   // infinity here.
-                  return (float)SamplePosition / (float)Samples;
+                  return (float)SamplePosition / Samples;
                }
                else
                {
@@ -384,7 +384,7 @@ namespace Crosstales.DJ
             {
                if (existsSource && Source.clip != null)
                {
-                  return (float)Source.timeSamples / (float)Source.clip.samples;
+                  return (float)Source.timeSamples / Source.clip.samples;
                }
             }
             else
@@ -801,7 +801,7 @@ namespace Crosstales.DJ
          }
          else if (chunkSize > Config.MAX_CACHESTREAMSIZE)
          {
-            chunkSize = (Config.MAX_CACHESTREAMSIZE);
+            chunkSize = Config.MAX_CACHESTREAMSIZE;
          }
 
          if (bufferSize <= 0)
@@ -1234,10 +1234,8 @@ namespace Crosstales.DJ
          {
             if (existsSource && Source.clip != null)
             {
-               float nom = Source.timeSamples;
                AudioClip clip = Source.clip;
-               float denom = clip.frequency > 0 ? clip.frequency : 44100;
-               result = (nom) / (denom);
+               result = (float)Source.timeSamples / (clip.frequency > 0 ? clip.frequency : 44100);
             }
          }
 
@@ -1941,7 +1939,7 @@ namespace Crosstales.DJ
                            // value changes by more than 0.0001.
                            do
                            {
-                              BufferProgress = (float)ms.Length / (float)sizeForBufferStart;
+                              BufferProgress = (float)ms.Length / sizeForBufferStart;
 
                               if (Mathf.Abs(BufferProgress - bufferCurrentProgress) > 0.0001f)
                               {
@@ -2388,7 +2386,7 @@ namespace Crosstales.DJ
       /// Runs once per frame while the internal decoder is playing. It clears the OGG cache
       /// periodically and handles the end of the track.
       /// </summary>
-      private void waitController(Crosstales.DJ.Model.Record _record)
+      private void waitController(Record _record)
       {
          if (Codec == AudioCodec.OGG_NVorbis && Time.frameCount % oggCacheCleanFrameCount == 0) //cache cleaning for OGG
          {
@@ -2460,9 +2458,7 @@ namespace Crosstales.DJ
             // If nothing is read, pcmData stays null and the clip creation later fails.
             if ((read = nAudioReader.Read(data, 0, data.Length)) > 0)
             {
-               float[] fData = data.CTToFloatArray(read);
-               pcmData = new float[fData.Length];
-               Array.Copy(fData, 0, pcmData, 0, fData.Length);
+               pcmData = data.CTToFloatArray(read);
             }
 
             writeDataStream(pcmData);

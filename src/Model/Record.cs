@@ -206,19 +206,19 @@ namespace Crosstales.DJ.Model
                      // kbit/s * 125 gives bytes per second. Example: a 5,000,000-byte MP3 at 320
                      // kbit/s is 5,000,000 / 40,000 = 125 s. With no bitrate yet, 16000 bytes/s
                      // (128 kbit/s) is assumed.
-                     duration = (float)FileSize / ((bitrate == 0 ? 16000f : (float)bitrate * 125f));
+                     duration = FileSize / (bitrate == 0 ? 16000f : bitrate * 125f);
                   }
                   else if (Format == AudioFormat.WAV || Format == AudioFormat.AIFF)
                   {
                      // 176400 bytes/s is 44100 Hz * 2 channels * 2 bytes, so this assumes
                      // CD-quality PCM whatever Channels and SampleRate hold.
-                     duration = (float)FileSize / 176400f;
+                     duration = FileSize / 176400f;
                   }
                   else
                   {
                      // Tracker formats (XM, IT, MOD, S3M) and unknown types get a rough 3000
                      // bytes/s guess.
-                     duration = (float)FileSize / 3000f; //3Kb/s
+                     duration = FileSize / 3000f; //3Kb/s
                   }
                }
             }

@@ -243,14 +243,14 @@ namespace Crosstales.DJ.Tool
 
          int index = 0;
          // This is the number of frames per second. For example, 44100 / 441 = 100.
-         float splitTmp = (float)frequency / (float)splitFrameSize;
+         float framesPerSecond = (float)frequency / splitFrameSize;
          for (int bpm = MIN_BPM; bpm <= MAX_BPM; bpm++)
          {
             float match = 0f;
 
             float imag = 0f;
 
-            float bps = (float)bpm / 60f;
+            float bps = bpm / 60f;
 
             if (diffCollection.Count > 0)
             {
@@ -259,8 +259,8 @@ namespace Crosstales.DJ.Tool
                   // Correlates the onset curve with a sinusoid at the candidate beat rate, like
                   // one DFT bin. At 120 BPM (2 beats/s) and 100 frames/s, one period spans 50
                   // frames.
-                  match += diffCollection[ii] * Mathf.Cos(ii * 2f * Mathf.PI * bps / splitTmp);
-                  imag += diffCollection[ii] * Mathf.Sin(ii * 2f * Mathf.PI * bps / splitTmp);
+                  match += diffCollection[ii] * Mathf.Cos(ii * 2f * Mathf.PI * bps / framesPerSecond);
+                  imag += diffCollection[ii] * Mathf.Sin(ii * 2f * Mathf.PI * bps / framesPerSecond);
                }
 
                // Dividing by the count keeps scores comparable across clips of different length.

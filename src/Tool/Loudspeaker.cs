@@ -171,20 +171,20 @@ namespace Crosstales.DJ.Tool
                // requested floats read 8192 bytes.
                byte[] buffer = new byte[data.Length * 2];
 
-               int to;
+               int read;
 
                long currentPos = Player.DataStream.Position;
                // The player shares its stream, so its own position is saved and restored around
                // this read; dataPosition tracks this speaker's separate read offset.
                Player.DataStream.Position = dataPosition;
 
-               if ((to = Player.DataStream.Read(buffer, 0, buffer.Length)) > 0)
+               if ((read = Player.DataStream.Read(buffer, 0, buffer.Length)) > 0)
                {
-                  float[] samplesData = buffer.CTToFloatArray(to);
+                  float[] samplesData = buffer.CTToFloatArray(read);
 
                   System.Array.Copy(samplesData, 0, data, 0, samplesData.Length);
 
-                  dataPosition += to;
+                  dataPosition += read;
                }
 
                Player.DataStream.Position = currentPos;

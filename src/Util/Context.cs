@@ -37,7 +37,7 @@ namespace Crosstales.DJ.Util
             if (NumberOfNonCachedData > 0)
                return (float)NumberOfCachedData / NumberOfNonCachedData;
 
-            return (float)NumberOfCachedData;
+            return NumberOfCachedData;
          }
       }
             
@@ -52,7 +52,7 @@ namespace Crosstales.DJ.Util
             if (NumberOfNonCachedClips > 0)
                return (float)NumberOfCachedClips / NumberOfNonCachedClips;
 
-            return (float)NumberOfCachedClips;
+            return NumberOfCachedClips;
          }
       }
 
