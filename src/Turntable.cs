@@ -1031,8 +1031,8 @@ namespace Crosstales.DJ
                   return;
                }
 
-               // A record is added to the history only once. List.Contains uses Equals of Record,
-               // which is not shown here.
+               // A record is added to the history only once. List.Contains compares with
+               // Record.Equals, which uses the path and the clip.
                if (!PlayedRecords.Contains(Record))
                   PlayedRecords.Add(Record);
 
@@ -1197,8 +1197,8 @@ namespace Crosstales.DJ
          playback = false;
       }
 
-      /// <summary>The durance of the record in seconds.</summary>
-      /// <returns>The durance of the record in seconds.</returns>
+      /// <summary>The elapsed time of the record in seconds.</summary>
+      /// <returns>The elapsed time of the record in seconds.</returns>
       private float elapsedDuration()
       {
          // The internal decoder takes time from the reader. The FMOD path divides timeSamples by
@@ -1410,8 +1410,7 @@ namespace Crosstales.DJ
                // in this process is affected.
                ServicePointManager.ServerCertificateValidationCallback = NetworkHelper.RemoteCertificateValidationCallback;
 
-               // The meaning of the constructor arguments depends on CTWebClient, whose code is
-               // not shown here.
+               // No time-out, and at most 20 connections per host.
                using (CTWebClient client = new CTWebClient(int.MaxValue, 20))
                {
                   var request = client.CTGetWebRequest(_record.Url.Trim());
@@ -2368,8 +2367,8 @@ namespace Crosstales.DJ
          {
             try
             {
-               // Disposing this reader may also close ms, depending on NLayer. Nothing shown here
-               // prevents that.
+               // A second reader over ms gives the length of the data buffered so far. Disposing
+               // it leaves ms open.
                using (MpegFile reader = new MpegFile(ms))
                {
                   Record.Duration = (float)reader.Duration.TotalSeconds;

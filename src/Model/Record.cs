@@ -726,8 +726,8 @@ namespace Crosstales.DJ.Model
          return string.Empty;
       }
 
-      /// <summary>Return the important information of the record as a caompact string.</summary>
-      /// <returns>Information of the record as a caompact string (read-only).</returns>
+      /// <summary>Return the important information of the record as a compact string.</summary>
+      /// <returns>Information of the record as a compact string (read-only).</returns>
       public string ToShortString()
       {
          StringBuilder result = new StringBuilder();

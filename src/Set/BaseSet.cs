@@ -255,7 +255,7 @@ namespace Crosstales.DJ.Set
       }
 
       /// <summary>Get global index for a current random record in the set.</summary>
-      /// <returns>Int index for the current reandom record.</returns>
+      /// <returns>Int index for the current random record.</returns>
       public int CurrentRandomRecordIndex
       {
          get => randomRecordIndex;

@@ -194,7 +194,7 @@ namespace Crosstales.DJ.Tool
                 fullFile = FileHelper.ValidateFile(OutputPath + (fname.CTEndsWith(extension) ? fname : fname + extension));
             }
 
-            //CloseOutputFIle
+            // Closes a file that is still open.
             if (fileStream?.CanWrite == true)
             {
                 closeFile();
@@ -252,7 +252,7 @@ namespace Crosstales.DJ.Tool
 
             if (!string.IsNullOrEmpty(fileName))
             {
-                //CloseOutputFIle
+                // Closes a file that is still open.
                 if (fileStream?.CanWrite == true)
                 {
                     closeFile();
